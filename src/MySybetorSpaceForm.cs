@@ -399,7 +399,7 @@ namespace PaintDotNet
                 return;
             }
             {
-                if (documentTitle.Length >= 10 && documentTitle.IndexOf("SybetorFile.", 0, 10) >= 0)
+                if (documentTitle.Length >= 12 && documentTitle.IndexOf("SybetorFile.", 0, 12) >= 0)
                 {
                     try
                     {
@@ -411,11 +411,11 @@ namespace PaintDotNet
                         }
 
                         bool is_ZuoPin_file = true;
-                        if (documentTitle.IndexOf("ZP:", 10, 3) < 0)
+                        if (documentTitle.IndexOf("ZP:", 12, 3) < 0)
                         {
                             is_ZuoPin_file = false;
                         }
-                        DownloadUrlToFile(documentTitle.Substring(13), is_ZuoPin_file);
+                        DownloadUrlToFile(documentTitle.Substring(15), is_ZuoPin_file);
                     }
                     catch (Exception ex)
                     {

@@ -15,8 +15,17 @@ namespace PaintDotNet
             savedMappings.resetAllBrushesToDefault();
         }
 
+        /// <summary>
+        /// Writes one line a brush: its name, then its values, separated by spaces.
+        /// </summary>
         public void Serialize()
         {
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            foreach (System.Collections.Generic.KeyValuePair<string, int[]> brush in savedMappings.savedMappings)
+            {
+                text.AppendLine(brush.Key + " " + String.Join(" ", brush.Value));
+            }
+            System.IO.File.WriteAllText(savedFiles, text.ToString());
         }
 
         ~SavedBrushSettings()
