@@ -113,7 +113,7 @@ namespace PaintDotNet
                     {
                         remotePath = MySybetorSpaceForm.GetCurrentRemotePath(document.FileName);
                     }
-                    else if (document.FileName.StartsWith(MySybetorSpaceForm.GetTempSybetorFilesPath()))
+                    else if (document.FileName.StartsWith(Path.GetFullPath(MySybetorSpaceForm.GetTempSybetorFilesPath())))
                     {
                         // Downloaded from the space: it keeps its folder and its description.
                         remotePath = this.mySybetorSpaceForm.current_hua_file_remote_path;

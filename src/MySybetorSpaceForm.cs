@@ -474,8 +474,10 @@ namespace PaintDotNet
 
             try
             {
-                HttpWebResponse response = (HttpWebResponse)req.GetResponse();
-                return response.StatusCode == HttpStatusCode.OK;
+                using (HttpWebResponse response = (HttpWebResponse)req.GetResponse())
+                {
+                    return response.StatusCode == HttpStatusCode.OK;
+                }
             }
             catch (Exception)
             {

@@ -29,6 +29,7 @@ namespace Mono.WebKit
         readonly List<string> history = new List<string>();
         int current = -1;
         int loads;
+        bool loading;
         bool shutdown;
         System.Windows.Forms.WebBrowser host;
         Action<EventArgs> raiseTitleChanged;
@@ -89,10 +90,16 @@ namespace Mono.WebKit
             return true;
         }
 
+        // Refresh(Completely) fetches the page again. Refresh() and Refresh(IfExpired/Normal)
+        // keep the page in hand, which has not expired: it finishes again, with no fetch and no
+        // title change (Mono calls Refresh() whenever the control is enabled or disabled, e.g.
+        // around every modal dialog).
         public void Reload(ReloadOption option)
         {
-            if (current >= 0)
+            if (option == ReloadOption.Full && current >= 0)
                 Start();
+            else if (!loading && page != null)
+                LoadFinished?.Invoke(this, new LoadFinishedEventArgs(page.Url));
         }
 
         // Called on the UI thread. LoadStarted makes Mono set ReadyState to Loading before
@@ -101,6 +108,7 @@ namespace Mono.WebKit
         {
             string address = history[current];
             int load = ++loads;
+            loading = true;
             LoadStarted?.Invoke(this, new LoadStartedEventArgs(address, null));
             ThreadPool.QueueUserWorkItem(state =>
             {
@@ -120,6 +128,7 @@ namespace Mono.WebKit
         {
             if (load != loads || shutdown || host.IsDisposed)
                 return;
+            loading = false;
             page = fetched;
             LoadFinished?.Invoke(this, new LoadFinishedEventArgs(fetched.Url));
             for (int i = 0; i < 2 && !shutdown && !host.IsDisposed; i++)
