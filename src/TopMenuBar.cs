@@ -37,6 +37,9 @@ namespace PaintDotNet
             {
                 this.sybetorLANGroupsForm = new LANGroupMessager();
                 this.sybetorLANGroupsForm.TopMenu = this;
+                // Its handle before Load joins the group: under Mono the form's InvokeRequired stays
+                // false while Load creates it, and a message heard then recurses on this.Invoke.
+                IntPtr handle = this.sybetorLANGroupsForm.Handle;
             }
             this.sybetorLANGroupsForm.Show();
             this.sybetorLANGroupsForm.Activate();

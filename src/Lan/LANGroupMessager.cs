@@ -347,6 +347,10 @@ namespace PaintDotNet.Lan
 
                     // Dispose the admin's big group...
                     this.bigGroup.Dispose();
+                    foreach (SpecialLANGroup smallGroup in this.smallGroups)
+                    {
+                        smallGroup.Dispose();
+                    }
 
                     break;
                 case DialogResult.Cancel:
