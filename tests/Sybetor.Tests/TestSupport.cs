@@ -24,11 +24,6 @@ namespace PaintDotNet.Tests
             throw new MissingFieldException(target.GetType().Name, name);
         }
 
-        public static object Call(object target, string name, params object[] args)
-        {
-            return target.GetType().GetMethod(name, AnyInstance).Invoke(target, args);
-        }
-
         /// <summary>
         /// Runs the window messages until the condition holds; fails after the timeout.
         /// </summary>
