@@ -96,8 +96,6 @@ int32_t GetPrivateProfileString(const char *section, const char *key, const char
         const char *found = find_value(text, section, key, &len, &line, &end);
         if (found != NULL)
             value = found;
-        else
-            len = strlen(value);
     }
     if (len > (size_t)size - 1)
         len = size - 1;
