@@ -25,8 +25,8 @@ namespace PaintDotNet
 
         private void LeAddZuopinTitleDescriptionDialog_Load(object sender, System.EventArgs e)
         {
-            // Upload needs both a title and a description. The text handlers enable the button
-            // once both are non-empty.
+            // Upload needs both a title and a description. The text handlers keep the button
+            // enabled only while both are non-empty.
             if (leZuopinTitleTextBox.Text.Length <= 0||
                 leZuopinDescriptionTextBox.Text.Length <= 0)
             {
@@ -52,11 +52,8 @@ namespace PaintDotNet
 
         private void leZuopinTitleTextBox_TextChanged(object sender, System.EventArgs e)
         {
-            if (leZuopinTitleTextBox.Text.Length > 0 &&
-                leZuopinDescriptionTextBox.Text.Length > 0)
-            {
-                buttonAccept.Enabled = true;
-            }
+            buttonAccept.Enabled = leZuopinTitleTextBox.Text.Length > 0 &&
+                leZuopinDescriptionTextBox.Text.Length > 0;
         }
 
         public string GetZuopinDescription()
@@ -74,11 +71,8 @@ namespace PaintDotNet
 
         private void leZuopinDescriptionTextBox_TextChanged(object sender, System.EventArgs e)
         {
-            if (leZuopinTitleTextBox.Text.Length > 0 &&
-                leZuopinDescriptionTextBox.Text.Length > 0)
-            {
-                buttonAccept.Enabled = true;
-            }
+            buttonAccept.Enabled = leZuopinTitleTextBox.Text.Length > 0 &&
+                leZuopinDescriptionTextBox.Text.Length > 0;
         }
 
         /// <summary>
@@ -107,8 +101,8 @@ namespace PaintDotNet
 
         /// <summary>
         /// Returns a relative subfolder path that always ends in '/', or null when the text is
-        /// empty, longer than 100 characters, or starts with '&lt;' or '.'. For example, "人物\风景"
-        /// becomes "人物/风景/".
+        /// empty, longer than 100 characters, starts with '&lt;', '.' or a separator, or has a ".."
+        /// step. For example, "人物\风景" becomes "人物/风景/".
         /// </summary>
         public string GetZuopinCategorDir()
         {
@@ -128,6 +122,10 @@ namespace PaintDotNet
             }
             // Backslashes become '/', so both separators produce nested subfolders.
             string categoryDir = leZuopinCategoryComboBox.Text.Replace('\\', '/');
+            if (categoryDir.StartsWith("/") || (categoryDir + "/").Contains("/../"))
+            {
+                return null;
+            }
             if(categoryDir.EndsWith("/"))
             {
                 return categoryDir;

@@ -448,11 +448,11 @@ namespace PaintDotNet
             string destUrl = SybetorSpaceUserUploadPage + "&lhUserFilename=";
             if (current_hua_file_remote_path == null || current_hua_file_remote_path.Equals(String.Empty))
             {
-                destUrl += newFilename;
+                destUrl += Uri.EscapeDataString(newFilename);
             }
             else
             {
-                destUrl += current_hua_file_remote_path + newFilename;
+                destUrl += Uri.EscapeDataString(current_hua_file_remote_path + newFilename);
             }
             destUrl += "&lhUserFilesize=" + filesize;
             destUrl += MySybetorSpaceForm.SybetorSpaceUserUploadUrlTag;
@@ -468,12 +468,12 @@ namespace PaintDotNet
             {
                 return false;
             }
-            Stream requestStream = req.GetRequestStream();
-            requestStream.Write(postByte, 0, postByte.Length);
-            requestStream.Close();
-
             try
             {
+                Stream requestStream = req.GetRequestStream();
+                requestStream.Write(postByte, 0, postByte.Length);
+                requestStream.Close();
+
                 using (HttpWebResponse response = (HttpWebResponse)req.GetResponse())
                 {
                     return response.StatusCode == HttpStatusCode.OK;

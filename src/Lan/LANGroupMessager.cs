@@ -603,7 +603,7 @@ namespace PaintDotNet.Lan
 
                     //Add it...
                     nameText = "[" + nameText + "] 发言: ";
-                    nameText += messages[1];
+                    nameText += messageText.Substring(messages[0].Length + 1);
                     this.SetListBoxItem(this.listBox_MessageTextLines, nameText, ListBoxOperation.AddItem);
                     break;
 
@@ -628,7 +628,8 @@ namespace PaintDotNet.Lan
                     // 此处user是可能创建组的成员，而此处是 UI 的管理员端...
                     // 创建群的时候已经激活了用户群，此处不需要激活群，只是群端需要激活，防止
                     // 群管理员自己创建群后，相应建群响应出错...
-                    if (user != this.userMine)
+                    if (user != this.userMine && !this.smallGroups.Exists(
+                        group => group.GroupID == messages[2] && group.GroupPort == smallGroupPort))
                     {
                         try
                         {
@@ -636,6 +637,9 @@ namespace PaintDotNet.Lan
                         }
                         catch (Exception)
                         {
+                            // Not joined: the group that failed to start is dropped and not listed.
+                            this.smallGroups.RemoveAt(this.smallGroups.Count - 1);
+                            this.SetListViewItem(this.listView_SmallGroups, messages[1], ListViewOperation.RemoveItem);
                             break;
                         }
                     }
@@ -701,8 +705,11 @@ namespace PaintDotNet.Lan
             // ActiveGroup...
             aGroup.Start();
             
-            // Notify to small the subscriber to new joined groups...
-            this.BigGroupMulticastSmallGroupInfo(aGroup);
+            // Only the owner announces its new group; members that join an announced group don't...
+            if (groupOwner == this.userMine)
+            {
+                this.BigGroupMulticastSmallGroupInfo(aGroup);
+            }
 
             return aGroup;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -66,8 +67,8 @@ namespace PaintDotNet.Tests
                 TestSupport.PumpUntil(() => Listed(form, "listView_GroupMembers", Peer) && Shown(form, "[127.0.0.2] 加入"));
                 Assert.True(Listed(form, "listView_GroupMembers", "127.0.0.1"));
 
-                send("Text-Message:你好");
-                TestSupport.PumpUntil(() => Shown(form, "[127.0.0.2] 发言: 你好"));
+                send("Text-Message:你好:老师");
+                TestSupport.PumpUntil(() => Shown(form, "[127.0.0.2] 发言: 你好:老师"));
 
                 send("Quit-Group");
                 TestSupport.PumpUntil(() => !Listed(form, "listView_GroupMembers", Peer) && Shown(form, "[127.0.0.2] 退出"));
@@ -115,6 +116,13 @@ namespace PaintDotNet.Tests
             {
                 send("Add-SmallGroup:丁:239.193.0.2:" + port);
                 TestSupport.PumpUntil(() => Listed(form, "listView_SmallGroups", "丁") && Shown(form, "[127.0.0.2] 建群: 丁"));
+                send("Add-SmallGroup:丁:239.193.0.2:" + port);
+                send("Text-Message:done");
+                TestSupport.PumpUntil(() => Shown(form, "[127.0.0.2] 发言: done"));
+
+                // Joined once, and announced only by its owner.
+                Assert.Single(TestSupport.Field<List<SpecialLANGroup>>(form, "smallGroups"));
+                Assert.False(Shown(form, "[127.0.0.1] 建群: 丁"));
             });
             using (SpecialLANGroup again = new SpecialLANGroup((bytes, end) => { }, "239.193.0.2", port))
             {

@@ -209,6 +209,53 @@ namespace PaintDotNet.Tests
         }
 
         [Fact]
+        public void AnUploadThatCannotReachThePortalSaysSo()
+        {
+            using (MainForm mainForm = new MainForm())
+            {
+                mainForm.Show();
+                LogIn(OpenSpace(mainForm), "fred");
+                mainForm.Show();
+                MainWindowTests.NewDrawing(mainForm, MainWindowTests.ChoosePaper("custom_radioButton"));
+                IWebProxy proxy = WebRequest.DefaultWebProxy;
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+                try
+                {
+                    using (ModalAnswers answers = new ModalAnswers(Describe("秋", "叶", null), ModalAnswers.Press(DialogResult.OK)))
+                    {
+                        ClickMenu(mainForm, "uploadZuopinMenuItem");
+                        Assert.Equal(new[] { "因网络故障或繁忙，上传未成功，请稍后再试。" }, answers.Messages);
+                    }
+                }
+                finally
+                {
+                    WebRequest.DefaultWebProxy = proxy;
+                }
+                Assert.True(mainForm.Visible);
+                TestSupport.Field<MySybetorSpaceForm>(mainForm, "mySybetorSpaceForm").Close();
+            }
+        }
+
+        [Fact]
+        public void TheUploadButtonNeedsBothATitleAndADescription()
+        {
+            using (LeAddZuopinTitleDescriptionDialog dialog = new LeAddZuopinTitleDescriptionDialog())
+            {
+                dialog.Show();
+                Button accept = TestSupport.Field<Button>(dialog, "buttonAccept");
+                Assert.False(accept.Enabled);
+                dialog.SetZuopinTitle("春天");
+                dialog.SetZuopinDescription("花开");
+                Assert.True(accept.Enabled);
+                dialog.SetZuopinTitle("");
+                Assert.False(accept.Enabled);
+                dialog.SetZuopinTitle("春天");
+                dialog.SetZuopinDescription("");
+                Assert.False(accept.Enabled);
+            }
+        }
+
+        [Fact]
         public void AWorkOnTheSpaceKeepsItsFolderAndANewOneWithoutCategoryGoesToTheRoot()
         {
             PutImage("dave/风景/w2.hua", Color.Blue);
