@@ -637,8 +637,7 @@ namespace PaintDotNet.Lan
                         }
                         catch (Exception)
                         {
-                            // Not joined: the group that failed to start is dropped and not listed.
-                            this.smallGroups.RemoveAt(this.smallGroups.Count - 1);
+                            // Not joined: not listed either.
                             this.SetListViewItem(this.listView_SmallGroups, messages[1], ListViewOperation.RemoveItem);
                             break;
                         }
@@ -700,10 +699,9 @@ namespace PaintDotNet.Lan
             aGroup.Owner = groupOwner;
             aGroup.Name = groupName;
 
-            smallGroups.Add(aGroup);
-
             // ActiveGroup...
             aGroup.Start();
+            smallGroups.Add(aGroup);
             
             // Only the owner announces its new group; members that join an announced group don't...
             if (groupOwner == this.userMine)
