@@ -8,19 +8,10 @@ namespace PaintDotNet.Tests
 {
     public class LicenseTests
     {
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void RegisteringFailsWithoutAKeyAndKeepsTheServerAddress()
         {
-            int closedPort = FreePort();
+            int closedPort = TestSupport.FreePort();
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int openPort = ((IPEndPoint)listener.LocalEndpoint).Port;

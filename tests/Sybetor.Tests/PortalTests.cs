@@ -26,10 +26,7 @@ namespace PaintDotNet.Tests
             {
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
             }
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = TestSupport.FreePort();
 
             Directory.CreateDirectory(Folder);
             portal = Process.Start(new ProcessStartInfo("python3", String.Format("\"{0}\" {1} \"{2}\"",
