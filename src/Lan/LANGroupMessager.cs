@@ -288,7 +288,7 @@ namespace PaintDotNet.Lan
         #region Public... Methods... Notifier...
 
         /// <summary>
-        /// Notifier from PdnAppForm.cs...
+        /// Notifier from TopMenuBar.cs...
         /// </summary>
         public TopMenuBar TopMenu
         {
@@ -497,7 +497,6 @@ namespace PaintDotNet.Lan
         /// </summary>
         private void CheckOfflineUsers()
         {
-            DateTime now = DateTime.Now;
             LANGroupUser user;
             foreach (KeyValuePair<string, LANGroupUser> userKeyValue in bigGroup.Users)
             {
