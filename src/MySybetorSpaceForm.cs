@@ -398,29 +398,27 @@ namespace PaintDotNet
                 }
                 return;
             }
+            if (documentTitle.Length >= 12 && documentTitle.IndexOf("SybetorFile.", 0, 12) >= 0)
             {
-                if (documentTitle.Length >= 12 && documentTitle.IndexOf("SybetorFile.", 0, 12) >= 0)
+                try
                 {
-                    try
-                    {
-                        DocumentTitleChanged_fired_num++;
+                    DocumentTitleChanged_fired_num++;
 
-                        if (DocumentTitleChanged_fired_num % 2 == 0)
-                        {
-                            return;
-                        }
-
-                        bool is_ZuoPin_file = true;
-                        if (documentTitle.IndexOf("ZP:", 12, 3) < 0)
-                        {
-                            is_ZuoPin_file = false;
-                        }
-                        DownloadUrlToFile(documentTitle.Substring(15), is_ZuoPin_file);
-                    }
-                    catch (Exception ex)
+                    if (DocumentTitleChanged_fired_num % 2 == 0)
                     {
-                        MessageBox.Show(ex.ToString());
+                        return;
                     }
+
+                    bool is_ZuoPin_file = true;
+                    if (documentTitle.IndexOf("ZP:", 12, 3) < 0)
+                    {
+                        is_ZuoPin_file = false;
+                    }
+                    DownloadUrlToFile(documentTitle.Substring(15), is_ZuoPin_file);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.ToString());
                 }
             }
         }
